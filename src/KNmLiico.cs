@@ -126,16 +126,18 @@ namespace KNmLiicoBD
         /// </summary>
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] arr;
-            if (!(Data is System.DBNull))
-                arr = (object[])Data;
-            else
-            {
-                arr = new object[1];
-                arr[0] = "";
-            }
+            object[] arr = null;
             try
-            { return com.AS_DataRequest(ProviderName, arr); }
+            {
+                if (!(Data is System.DBNull))
+                    arr = (object[])Data;
+                else
+                {
+                    arr = new object[1];
+                    arr[0] = "";
+                }
+                return com.AS_DataRequest(ProviderName, arr);
+            }
             catch (System.ServiceModel.FaultException p)
             { throw new System.Runtime.InteropServices.COMException(p.Message); }
             catch (System.ServiceModel.CommunicationException)
@@ -267,16 +269,16 @@ namespace KNmLiicoBD
         /// </summary>
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            object[] lstrDatos;
-            if (pDataIN is System.DBNull)
-            {
-                lstrDatos = new object[1];
-                lstrDatos[0] = "";
-            }
-            else
-                lstrDatos = (object[])pDataIN;
             try
             {
+                object[] lstrDatos;
+                if (pDataIN is System.DBNull)
+                {
+                    lstrDatos = new object[1];
+                    lstrDatos[0] = "";
+                }
+                else
+                    lstrDatos = (object[])pDataIN;
                 object[] lstrRespuesta;
                 int lnResult;
                 lnResult = com.Generic(lstrDatos, out lstrRespuesta);
