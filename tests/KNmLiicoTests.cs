@@ -25,10 +25,16 @@ public class KNmLiicoTests : IDisposable
 
     public void Dispose() { host.Close(); }
 
-    KNmLiico Connect(string password = "secret")
+    KNmLiico Client()
     {
         var client = new KNmLiico();
         client.Set_Appserver("localhost", port.ToString());
+        return client;
+    }
+
+    KNmLiico Connect(string password = "secret")
+    {
+        var client = Client();
         object dataOut;
         string error;
         client.ProgramLogin(new object[] { "ana", password }, out dataOut, out error);
@@ -57,8 +63,7 @@ public class KNmLiicoTests : IDisposable
     [Fact]
     public void LoginGivesZeroAndTheUser()
     {
-        var client = new KNmLiico();
-        client.Set_Appserver("localhost", port.ToString());
+        var client = Client();
         object dataOut;
         string error;
         Assert.Equal(0, client.ProgramLogin(new object[] { "ana", "secret" }, out dataOut, out error));
@@ -68,8 +73,7 @@ public class KNmLiicoTests : IDisposable
     [Fact]
     public void RefusedLoginGivesOneAndTheServersText()
     {
-        var client = new KNmLiico();
-        client.Set_Appserver("localhost", port.ToString());
+        var client = Client();
         object dataOut;
         string error;
         Assert.Equal(1, client.ProgramLogin(new object[] { "ana", "" }, out dataOut, out error));
@@ -170,8 +174,7 @@ public class KNmLiicoTests : IDisposable
     {
         object Params = "";
         Assert.Contains("Unknown provider: Nowhere", Assert.Throws<COMException>(() => GetRecords(Connect(), "Nowhere", ref Params)).Message);
-        var client = new KNmLiico();
-        client.Set_Appserver("localhost", port.ToString());
+        var client = Client();
         Assert.Contains("Login required", Assert.Throws<COMException>(() => client.BuscarFechaServidor()).Message);
     }
 
