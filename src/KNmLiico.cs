@@ -22,8 +22,8 @@ namespace KNmLiicoBD
         /// </summary>
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         /// <summary>
-        /// Session channel built by Set_Appserver. InicializaServer replaces it after a connection
-        /// failure, and Dispose closes or aborts it.
+        /// Session channel built by Set_Appserver, which aborts the one it replaces. InicializaServer
+        /// replaces it after a connection failure, and Dispose closes or aborts it.
         /// </summary>
         private KNmLiicoBD.ServiceReference.IKNmLiicoWCF com;
         // metodos de Appserver
@@ -47,12 +47,9 @@ namespace KNmLiicoBD
                   return DBNull.Value;
               else return res;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException p)
             { InicializaServer();
-              res = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-              if (res == null)
-                  return DBNull.Value;
-              else return res;
+              throw new System.Runtime.InteropServices.COMException(p.GetType().FullName + Message);
             }
             catch (System.Exception p)
             { throw new System.Runtime.InteropServices.COMException(p.GetType().FullName + p.Message); }
@@ -214,13 +211,14 @@ namespace KNmLiicoBD
 
         /// <summary>
         /// Rebuilds the channel and logs in again with the saved data. This only works after
-        /// Set_Appserver and ProgramLogin have both run once. A login result of 1 is raised as a
-        /// COMException carrying the service's error text.
+        /// Set_Appserver and ProgramLogin have both run once. A login result of 1, or a login call
+        /// that failed on connection or timeout (g_data_out is then 0), is raised as a COMException
+        /// carrying the error text.
         /// </summary>
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
         }
         /// <summary>
@@ -234,6 +232,8 @@ namespace KNmLiicoBD
             g_valueB = valueB;
 
             //connexion a WCF
+            if (com != null)
+                (com as IClientChannel).Abort();
             com = new KactusDiscovery.ServiceWrapper<KNmLiicoBD.ServiceReference.IKNmLiicoWCF>(valueA, valueB).Channel;
         }
         /// <summary>
@@ -381,9 +381,10 @@ namespace KNmLiicoBD
             { throw new System.Runtime.InteropServices.COMException(p.GetType().FullName + "  " + p.Message); }
         }
          /// <summary>
-         /// This and AS_ApplyUpdates are the only custom calls that reconnect and retry. The input
-         /// is cast again inside each catch because the variables in the try are not in scope
-         /// there.
+         /// This and AS_ApplyUpdates are the only custom calls that reconnect and retry. After a
+         /// timeout they reconnect but do not send the call again, as the server may have run it.
+         /// The input is cast again inside the catch because the variables in the try are not in
+         /// scope there.
          /// </summary>
          public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError){
 
@@ -411,16 +412,10 @@ namespace KNmLiicoBD
                 pDataOUT = salida;
                 return res;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException p)
             {
                 InicializaServer();
-                object[] datos = (object[])pDataIN;
-
-                object[] salida;
-
-                int res = com.EjecutarSQL(datos, out salida, out pStError);
-                pDataOUT = salida;
-                return res;
+                throw new System.Runtime.InteropServices.COMException(p.GetType().FullName + "  " + Message);
             }
             catch (System.Exception p)
             { throw new System.Runtime.InteropServices.COMException(p.GetType().FullName + "  " + p.Message); }

@@ -2,8 +2,10 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using KNmLiicoBD;
 using Xunit;
 
@@ -223,6 +225,8 @@ public class KNmLiicoTests : IDisposable
         Restart();
         Assert.Equal(packet, (byte[])GetRecords(client, "Again", ref Params));
         Restart();
+        // Mono reports the lost session as a timeout: the channel is rebuilt, the statement not resent.
+        Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "select 2" }, out dataOut, out error));
         Assert.Equal(0, client.EjecutarSQL(new object[] { "select 2" }, out dataOut, out error));
         Restart();
         Assert.Throws<COMException>(() => client.Generic(new object[] { 1 }, out dataOut));
@@ -233,5 +237,32 @@ public class KNmLiicoTests : IDisposable
         Restart();
         Assert.Equal("User and password are required",
             Assert.Throws<COMException>(() => refused.EjecutarSQL(new object[] { "select 3" }, out dataOut, out error)).Message);
+    }
+
+    // Gives the client's channel a short timeout and holds the server's log for a second, so the
+    // next call times out on the client while the server still runs it.
+    static void StallNextCall(KNmLiico client)
+    {
+        var channel = (IContextChannel)typeof(KNmLiico).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+        channel.OperationTimeout = TimeSpan.FromMilliseconds(300);
+        var held = new ManualResetEvent(false);
+        new Thread(() => { lock (Console.Out) { held.Set(); Thread.Sleep(1000); } }).Start();
+        held.WaitOne();
+    }
+
+    [Fact]
+    public void TimedOutWritesAreNotSentAgain()
+    {
+        var client = Connect();
+        object dataOut, owner = null;
+        string error;
+        int errors;
+        StallNextCall(client);
+        Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "insert 1" }, out dataOut, out error));
+        StallNextCall(client);
+        Assert.Throws<COMException>(() => client.AS_ApplyUpdates("Twice", new byte[] { 9 }, -1, out errors, ref owner));
+        Thread.Sleep(500);
+        Assert.Single(Log.Split('\n'), line => line.StartsWith("EjecutarSQL"));
+        Assert.Single(Log.Split('\n'), line => line.StartsWith("AS_ApplyUpdates"));
     }
 }
