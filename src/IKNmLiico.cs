@@ -14,7 +14,7 @@ namespace KNmLiicoBD
         /// <summary>
         /// Builds the service channel. It must be called before every other member.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string server, string port);
         
         /// <summary>
         /// Returns the service's login result. InicializaServer treats 1 as a failed login.

@@ -58,8 +58,8 @@ namespace KNmLiicoBD
         /// Last arguments passed to Set_Appserver, kept so InicializaServer can rebuild the channel
         /// with the same values.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_server;
+        string g_port;
 
         /// <summary>
         /// Last login input, kept so InicializaServer can log in again after reconnecting. The out
@@ -217,7 +217,7 @@ namespace KNmLiicoBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
         }
@@ -225,16 +225,16 @@ namespace KNmLiicoBD
         /// The arguments are stored before the channel is built, so a later reconnect uses the same
         /// values.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string server, string port)
         {
             //initialiasation des variables
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_server = server;
+            g_port = port;
 
             //connexion a WCF
             if (com != null)
                 (com as IClientChannel).Abort();
-            com = new KactusDiscovery.ServiceWrapper<KNmLiicoBD.ServiceReference.IKNmLiicoWCF>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<KNmLiicoBD.ServiceReference.IKNmLiicoWCF>(server, port).Channel;
         }
         /// <summary>
         /// The input is saved before the call, so a later reconnect can repeat this login even when
