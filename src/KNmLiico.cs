@@ -350,9 +350,7 @@ namespace KNmLiicoBD
             {
 
                 object[] datos = (object[])pDataIN;
-                int pnResult;
-                pnResult = com.GenerarRMT(datos);
-                return pnResult;
+                return com.GenerarRMT(datos);
             }
             catch (System.ServiceModel.FaultException p)
             { throw new System.Runtime.InteropServices.COMException(p.Message); }
